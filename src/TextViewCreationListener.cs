@@ -311,6 +311,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                             unmarkIf(HighlightColor.Orange);
                             unmarkIf(HighlightColor.Green);
                             unmarkIf(HighlightColor.Yellow);
+                            unmarkIf(HighlightColor.Cyan);
                             unmarkIf(HighlightColor.Magenta);
                             Gizmo gizmo = _CreateGizmoFromCeAndAddToLayer(ce,color);                            
                             if (gizmo != null)							
@@ -366,7 +367,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                             // unhooked and removed before a new one is created.
                             if(_singleOne != null)
                             { 
-                                _singleOne.FadedAway -= _gizmo_FadedAway;
+                                _singleOne.FadedAway -= _singleGizmo_FadedAway;
                                 _layer.RemoveAdornment(_singleOne);
                                 _singleOne = null;
                             }
@@ -378,7 +379,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                                 Xout.LogInf("MarkMethodTimedSingleOne: gizmo not created, exiting");
                                 return;
                             }
-                            _singleOne.FadedAway += _gizmo_FadedAway;
+                            _singleOne.FadedAway += _singleGizmo_FadedAway;
                             System.Windows.Threading.DispatcherTimer timerTimedHighlight = new System.Windows.Threading.DispatcherTimer(
                                 new TimeSpan(0, 0, 0, 0, 200),
                                 System.Windows.Threading.DispatcherPriority.ApplicationIdle,
