@@ -85,8 +85,10 @@ namespace SyvoRix.VS10X.MethodBlockMarker
         /// </summary>
         public void ShowInfo()
         {
-            var info = new FInfo();
-            info.ShowDialog();
+            using (var info = new FInfo())
+            {
+                info.ShowDialog();
+            }
         }
 
         /// <summary>

@@ -33,6 +33,8 @@ namespace SyvoRix.VS10X.MethodBlockMarker.Tests
             Assert.IsType<FInfo>(Assert.Single(openForms));
             Assert.Equal(new Size(374, 185), imageSize);
             Assert.False(string.IsNullOrWhiteSpace(text));
+            // A modally shown form is only hidden when it closes; ShowInfo must dispose it.
+            Assert.True(openForms[0].IsDisposed);
         }
     }
 }
