@@ -28,7 +28,7 @@ namespace SyvoRix.VS10X.Common
 
         /// <summary>
         /// The object cached for the view, else the one stored in the view's Properties under the
-        /// key, which is then cached; null for a null view or when none is stored.
+        /// key, which is then cached until the view closes; null for a null view or when none is stored.
         /// </summary>
         public static T TryGetObjectFromTextView<T>(IWpfTextView textView, Dictionary<IWpfTextView, T> cache, string key) where T : class
         {
@@ -40,6 +40,7 @@ namespace SyvoRix.VS10X.Common
             if (!textView.Properties.TryGetProperty(key, out obj))
                 return null;
             cache[textView] = obj;
+            textView.Closed += (sender, e) => cache.Remove(textView);
             return obj;
         }
 
