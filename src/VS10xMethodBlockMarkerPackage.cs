@@ -35,29 +35,29 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                 if (null != mcs)
                 {
                     // Command Highlight Method with Yellow
-                    var commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, 0x2001);
-                    // IDs 0x2001 to 0x2005 must match the command IDs defined for
+                    var commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, CmdIDs.cmdidMBHighlighterYellow);
+                    // The CmdIDs values must match the command IDs defined for
                     // guidMBHighlighterPkgCmdSet in the menu resource.
                     var command = new OleMenuCommand(MenuCommandCallbackYellow, commandID);
                     mcs.AddCommand(command);
 
                     // Command Highlight Method with Green
-                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, 0x2002);
+                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, CmdIDs.cmdidMBHighlighterGreen);
                     command = new OleMenuCommand(MenuCommandCallbackGreen, commandID);
                     mcs.AddCommand(command);
 
                     // Command Highlight Method with Cyan
-                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, 0x2003);
+                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, CmdIDs.cmdidMBHighlighterCyan);
                     command = new OleMenuCommand(MenuCommandCallbackCyan, commandID);
                     mcs.AddCommand(command);
 
                     // Command Highlight Method with Magenta
-                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, 0x2004);
+                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, CmdIDs.cmdidMBHighlighterMagenta);
                     command = new OleMenuCommand(MenuCommandCallbackMagenta, commandID);
                     mcs.AddCommand(command);
 
                     // Command Highlight Method with Off
-                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, 0x2005);
+                    commandID = new CommandID(Guids.guidMBHighlighterPkgCmdSet, CmdIDs.cmdidMBHighlighterNone);
                     command = new OleMenuCommand(MenuCommandCallbackNone, commandID);
                     mcs.AddCommand(command);
                 }
