@@ -16,13 +16,13 @@ namespace SyvoRix.VS10X.MethodBlockMarker
         /// This cache and the key string are handed to Support.TryGetObjectFromTextView on every
         /// request.
         /// </summary>
-        private Dictionary<IWpfTextView, IMethodBlockMarkerAccessor> _higlighters;
+        private Dictionary<IWpfTextView, IMethodBlockMarkerAccessor> _highlighters;
 
         public MethodBlockHighlightService()
         {
             try
             {
-                _higlighters = new Dictionary<IWpfTextView, IMethodBlockMarkerAccessor>();
+                _highlighters = new Dictionary<IWpfTextView, IMethodBlockMarkerAccessor>();
             }
             catch (Exception exc)
             {
@@ -98,7 +98,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
         {
             // If the lookup yields null or an object that is not an IMethodBlockMarkerAccessor,
             // the request is only logged.
-            var highlighter = Support.TryGetObjectFromTextView(vstextView, _higlighters, "MethodBlockHighlighter72") as IMethodBlockMarkerAccessor;
+            var highlighter = Support.TryGetObjectFromTextView(vstextView, _highlighters, "MethodBlockHighlighter72") as IMethodBlockMarkerAccessor;
             if (highlighter != null)
             {
                 if (!isRemove)
@@ -112,7 +112,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
 
         private void _AddOrRemoveHighlight(IWpfTextView textView, bool isRemove, HighlightColor color)
         {
-            var highlighter = Support.TryGetObjectFromTextView(textView, _higlighters, "MethodBlockHighlighter72") as IMethodBlockMarkerAccessor;
+            var highlighter = Support.TryGetObjectFromTextView(textView, _highlighters, "MethodBlockHighlighter72") as IMethodBlockMarkerAccessor;
             if (highlighter != null)
             {
                 if (!isRemove)
