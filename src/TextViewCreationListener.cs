@@ -23,7 +23,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
         [Export(typeof(AdornmentLayerDefinition))]
         [Name("CS10MethodBlockHighlightAdornmentLayer")]
         [Order(Before = PredefinedAdornmentLayers.Text)]
-        public AdornmentLayerDefinition SelectionPopupLayerDefinition;
+        public AdornmentLayerDefinition MethodBlockHighlightLayerDefinition;
         [Import]
         private ITextDocumentFactoryService _textDocumentFactoryService = null;
         private TextViewSinkManager sinkManager;
