@@ -11,5 +11,5 @@ namespace SyvoRix.VS10X.MethodBlockMarker
 		public const int cmdidMBHighlighterCyan = 0x2003;
 		public const int cmdidMBHighlighterMagenta = 0x2004;
 		public const int cmdidMBHighlighterNone = 0x2005;
-	};
+	}
 }

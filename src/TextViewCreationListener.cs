@@ -241,19 +241,18 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                         try {
                             if (_textView == null || _layer == null)
                                 return;
-                            DteAdapter _dteAdapter = null;                            
-                            _dteAdapter = new DteAdapter(_textView.TextBuffer);
-                            if (_dteAdapter != null) {
+                            var dteAdapter = new DteAdapter(_textView.TextBuffer);
+                            if (dteAdapter != null) {
                                 // Marking needs the automation object; without it the call ends
                                 // quietly.
-                                if (_dteAdapter.DTE2 == null)
+                                if (dteAdapter.DTE2 == null)
                                     return;
                                 ITextDocument textDocument = null;
                                 FileCodeModel2 fileCodeModel = null;
                                 // A buffer without a text document, for example one not backed by
                                 // a file, has no code model and cannot be marked.
                                 if (_textDocumentFactoryService.TryGetTextDocument(_textView.TextBuffer, out textDocument))
-                                    fileCodeModel = _dteAdapter.GetTextDocumentFcm(textDocument);
+                                    fileCodeModel = dteAdapter.GetTextDocumentFcm(textDocument);
                                 if (fileCodeModel == null) {
                                     Xout.LogInf("MethodBlockMarker.MarkCurrentMethod - fileCodeModel is null");
                                     return;
@@ -395,7 +394,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
 
                     private Gizmo _CreateGizmoFromCeAndAddToLayer(CodeElement2 ce, HighlightColor color, byte explicitAlpha = 0)
                     {
-                        SnapshotSpan? ss= Support.GetCodeElementBodySpan(ce,_textView); ;
+                        SnapshotSpan? ss= Support.GetCodeElementBodySpan(ce,_textView);
                         if(!ss.HasValue) {
                             Xout.LogInf("MethodBlockMarker._CreateGizmoFromCeAndAddToLayer - ss is null");
                             return null;
@@ -454,13 +453,12 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                         try {
                             if (_textView == null || _layer == null)
                                 return;
-                            DteAdapter _dteAdapter = null;
-                            _dteAdapter = new DteAdapter(_textView.TextBuffer);
-                            if (_dteAdapter != null) {
+                            var dteAdapter = new DteAdapter(_textView.TextBuffer);
+                            if (dteAdapter != null) {
                                 ITextDocument textDocument = null;
                                 FileCodeModel2 fileCodeModel = null;
                                 if(_textDocumentFactoryService.TryGetTextDocument(_textView.TextBuffer, out textDocument))
-                                    fileCodeModel = _dteAdapter.GetTextDocumentFcm(textDocument);
+                                    fileCodeModel = dteAdapter.GetTextDocumentFcm(textDocument);
                                 if (fileCodeModel == null) {
                                     Xout.LogInf("MethodBlockMarker.UnmarkCurrentMethod - fileCodeModel is null");
                                     return;
@@ -709,7 +707,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                             return;
                         }
                         try {
-                            tvlStart = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(span.Start); ;
+                            tvlStart = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(span.Start);
                             // Clamp the block to the viewport: when the body starts above the
                             // visible area, the top stays at ViewportTop, so a long method fills
                             // the screen rather than extending off it.
@@ -734,7 +732,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                             Canvas.SetLeft(gizmo, _textView.ViewportLeft);
                             gizmo.Width = _textView.ViewportWidth;
                         }
-                        catch {};
+                        catch {}
 
 						// Repositioning also applies the global enable option, so turning the
 						// option off hides every block on the next layout change without removing
@@ -764,14 +762,14 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                                     _gizmos.Remove(g);
                                     _layer.RemoveAdornment(g);
                             }
-                            List<Gizmo> _timedHighlightsToRemove = new List<Gizmo>();
+                            List<Gizmo> timedHighlightsToRemove = new List<Gizmo>();
                             {
                                 // Enumerate a copy, since a fade completing during repositioning
                                 // can remove entries from the navigation list.
                                 List<Gizmo> enumCopy = new List<Gizmo>(_listHighlightsFromNavigation);
                                 foreach(Gizmo gizmo in enumCopy) {
                                     if(gizmo.TrackingSpan.GetSpan(_textView.TextBuffer.CurrentSnapshot).IsEmpty)
-                                        _timedHighlightsToRemove.Add(gizmo);
+                                        timedHighlightsToRemove.Add(gizmo);
                                     else
                                         try {
                                             _RepositionGizmo(gizmo,true);
@@ -779,7 +777,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker
                                         catch { }
                                 }                                
                             }
-                            foreach(Gizmo g in _timedHighlightsToRemove) {
+                            foreach(Gizmo g in timedHighlightsToRemove) {
                                 try {
                                     _listHighlightsFromNavigation.Remove(g);
                                 }
