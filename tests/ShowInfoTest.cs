@@ -22,7 +22,7 @@ namespace SyvoRix.VS10X.MethodBlockMarker.Tests
                 openForms = Application.OpenForms.Cast<Form>().ToArray();
                 imageSize = openForms.SelectMany(f => f.Controls.Find("pictureBox1", true)).OfType<PictureBox>()
                     .Where(p => p.Image != null).Select(p => (Size?)p.Image.Size).FirstOrDefault();
-                text = openForms.SelectMany(f => f.Controls.Find("lbllabel1", true)).Select(l => l.Text).FirstOrDefault();
+                text = openForms.SelectMany(f => f.Controls.Find("lblInfo", true)).Select(l => l.Text).FirstOrDefault();
                 foreach (var form in openForms)
                     form.Close();
             };
